@@ -1,0 +1,6 @@
+using System;
+
+public static class LuaToAddonMgr
+{
+    public static IntPtr m_L;
+}
