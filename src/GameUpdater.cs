@@ -1,6 +1,5 @@
-using System;
-
 public static class GameUpdater
 {
-    public static void DialogButtonClick(string fn) { throw new NotImplementedException("issue: Start the game"); }
+    /// <summary>A dialog button's click: calls the Lua global function fn().</summary>
+    public static void DialogButtonClick(string fn) { LuaToAddonMgr.Call(fn); }
 }

@@ -1,6 +1,5 @@
-using System;
-
 public static class M5UI2DParent
 {
-    public static void CallOnEvent(string name, object arg) { throw new NotImplementedException("issue: Start the game"); }
+    /// <summary>Calls the Lua global OnEvent(name, arg), arg an int or a string.</summary>
+    public static void CallOnEvent(string name, object arg) { LuaToAddonMgr.Call("OnEvent", name, arg); }
 }
