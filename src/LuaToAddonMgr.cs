@@ -9,10 +9,9 @@ public static class LuaToAddonMgr
     // Held here: the Lua object closes its state when collected.
     internal static Lua mLua;
 
-    /// <summary>Makes the state once.</summary>
+    /// <summary>Makes the state; GameApp.Awake calls it once.</summary>
     public static void Init()
     {
-        if (mLua != null) return;
         mLua = new Lua();
         m_L = mLua.Handle;
         BlockCreatorScene.Register(m_L);
