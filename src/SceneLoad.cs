@@ -524,6 +524,7 @@ class SceneLoadInfo
         {
             GameGlobal.OnBeginScene();
         }
+        CheckAssets(preloadAssets);
         SetStepProgress(1);
         yield return SceneLoad.waitForEndOfFrame;
     }
