@@ -133,8 +133,7 @@ public class BlockCreatorScene : MonoBehaviour
 
     /// <summary>
     /// Exposes the click handlers to Lua under the BlockCreator module; the Lua names differ from
-    /// the C# method names, e.g. SaveLevel calls OnClickUpdate. OnClickAddGenerator is not
-    /// registered.
+    /// the C# method names, e.g. SaveLevel calls OnClickUpdate.
     /// </summary>
     public static void Register (IntPtr L)
     {
@@ -144,6 +143,7 @@ public class BlockCreatorScene : MonoBehaviour
             LuaRgsHelper.FunctionX ("LoadRandomDraw",     ToLua_OnClickLoadRandomDraw);
             LuaRgsHelper.FunctionX ("PlayGame", ToLua_OnClickLoad);
             LuaRgsHelper.FunctionX ("SaveLevel",   ToLua_OnClickUpdate);
+            LuaRgsHelper.FunctionX ("AddLevel",    ToLua_OnClickAddGenerator);
         }
     }
 
@@ -177,6 +177,12 @@ public class BlockCreatorScene : MonoBehaviour
     static int ToLua_OnClickUpdate (IntPtr L) {
         int i_index = LuaRgsHelper.Get<int> (1);
         main.OnClickUpdate (i_index);
+        return 0;
+    }
+    [MonoPInvokeCallback(typeof (LuaCSFunction))]
+    static int ToLua_OnClickAddGenerator (IntPtr L) {
+        int i_index = LuaRgsHelper.Get<int> (1);
+        main.OnClickAddGenerator (i_index);
         return 0;
     }
     #endregion

@@ -1,11 +1,22 @@
-using System;
 using UnityEngine;
 
+/// <summary>The cells the creator draws; drawing them is the renderer's part.</summary>
 public class BlockDrawControl : MonoBehaviour
 {
-    const string TODO = "issue: Level creator";
-    public int[][] GetBoard() { throw new NotImplementedException(TODO); }
-    public bool IsReverse() { throw new NotImplementedException(TODO); }
-    public void LoadLevelDraw(BlockData.Level level) { throw new NotImplementedException(TODO); }
-    public void SetRandomBoard(int min, int max, int count) { throw new NotImplementedException(TODO); }
+    int[][] mBoard = BlockGlobal.NewBoard();
+    bool mReverse;
+
+    public int[][] GetBoard() { return mBoard; }
+    public bool IsReverse() { return mReverse; }
+
+    public void LoadLevelDraw(BlockData.Level level)
+    {
+        mBoard = level.board;
+        mReverse = level.reverse;
+    }
+
+    public void SetRandomBoard(int min, int max, int count)
+    {
+        mBoard = BlockCreator.RandomBoard(BlockGameMode.gameInt == BlockGameType.TRIGON, mReverse, min, max, count);
+    }
 }
