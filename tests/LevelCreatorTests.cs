@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using KeraLua;
 using UnityEngine;
 using Xunit;
 
@@ -74,6 +75,36 @@ namespace Game.Tests
             Assert.Equal(BlockGlobal.NewBoard(), levels[1].board);
             Assert.Equal(saved, levels[2].board);
             Assert.NotEqual(BlockGlobal.NewBoard(), levels[3].board);
+        }
+
+        [Fact]
+        public void CreatorRunsFromLua()
+        {
+            LuaToAddonMgr.Init();
+            var lua = Lua.FromIntPtr(LuaToAddonMgr.m_L);
+            var draw = new GameObject("draw").AddComponent<BlockDrawControl>();
+            var scene = new GameObject("creator");
+            scene.SetActive(false);
+            scene.AddComponent<BlockCreatorScene>().drawControl = draw.gameObject;
+            scene.SetActive(true);
+            using var log = new ErrorLog();
+            foreach (int mode in new[] { BlockGameType.HEXA, BlockGameType.TRIGON })
+            {
+                BlockGameMode.gameInt = mode;
+                Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+                Assert.False(lua.DoString("events = {} function OnEvent(name, arg) events[#events + 1] = name .. ' ' .. arg end BlockCreator.LoadRandomDraw() BlockCreator.SaveLevel(2)"));
+                int[][] drawn = draw.GetBoard();
+                Assert.False(lua.DoString("BlockCreator.LoadRandomDraw() BlockCreator.LoadLevelDraw(2)"));
+                Assert.Equal(drawn, draw.GetBoard());
+                Assert.False(lua.DoString("BlockCreator.AddLevel(1) BlockCreator.RandomLevelDraw(3)"));
+                Assert.Equal(drawn, BlockGlobal.mPackage.levels[0].board);
+                Assert.Equal(BlockGlobal.mPackage.levels[2].board, draw.GetBoard());
+                Assert.NotEqual(drawn, draw.GetBoard());
+                Assert.False(lua.DoString($"BlockCreator.PlayGame(3) BlockCreator.PlayGame(0) BlockCreator.PlayGame({BlockGlobal.levelCount + 2}) return table.concat(events, ',')"));
+                Assert.Equal("BLOCKFUN_CREATELEVEL_TEST 3", lua.ToString(-1));
+                lua.Pop(1);
+            }
+            Assert.Empty(log.errors);
         }
     }
 }
