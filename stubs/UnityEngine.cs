@@ -58,6 +58,13 @@ namespace UnityEngine
             Host.objects.Add(this);
         }
 
+        public static GameObject Find(string name)
+        {
+            foreach (var go in Host.objects)
+                if (go.name == name && go.activeInHierarchy) return go;
+            return null;
+        }
+
         /// <summary>Awake runs for components that have not had it once the object is active.</summary>
         public void SetActive(bool value)
         {
