@@ -42,8 +42,6 @@ namespace UnityEngine
         bool mActive = true;
         public int layer;
         public Transform transform { get; private set; }
-        public GameObject gameObject { get { return this; } }
-        public bool activeSelf { get { return mActive; } }
         public bool activeInHierarchy
         {
             get { return mActive && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
@@ -201,15 +199,10 @@ namespace UnityEngine
             if (routine != null) routine.Stop();
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (var co in mCoroutines.ToArray()) co.Stop();
-        }
-
         internal override void OnDestroyObject()
         {
             if (mDestroyed) return;
-            StopAllCoroutines();
+            foreach (var co in mCoroutines.ToArray()) co.Stop();
             if (mAwoken) Host.SendMessage(this, "OnDestroy");
             base.OnDestroyObject();
         }
@@ -243,8 +236,6 @@ namespace UnityEngine
     {
         internal Action mWork;
         public bool isDone { get; private set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
-        public int priority;
 
         internal AsyncOperation(Action work)
         {
