@@ -141,8 +141,10 @@ namespace Waste
 
 		public static int LoadPackageRawAsync(Xpq3AssetInfo info, out IntPtr ptr)
 		{
-			return PkgFunctions.readFile(Path.Combine(AssetBundleUri.m_asset_path, info.name), out ptr);
+			return PkgFunctions.readFile(FilePath(info), out ptr);
 		}
+
+		static string FilePath(Xpq3AssetInfo info) { return Path.Combine(AssetBundleUri.m_asset_path, info.name); }
 
 		static Xpq3AssetInfo GetInfo(string name)
 		{
@@ -173,7 +175,7 @@ namespace Waste
 			req.refCount = 1;
 			if (async)
 			{
-				req.bundleReq = AssetBundle.LoadFromFileAsync(Path.Combine(AssetBundleUri.m_asset_path, info.name));
+				req.bundleReq = AssetBundle.LoadFromFileAsync(FilePath(info));
 				req.state = BundleRequest.State.BundleCreate;
 				AssetBundleWorker.PostBundleRequest(req);
 			}
@@ -194,7 +196,7 @@ namespace Waste
 			}
 			else
 			{
-				var ab = bundle.state == BundleRequest.State.BundleLoad ? bundle.bundleReq.assetBundle : AssetBundle.LoadFromFile(Path.Combine(AssetBundleUri.m_asset_path, info.name));
+				var ab = bundle.state == BundleRequest.State.BundleLoad ? bundle.bundleReq.assetBundle : AssetBundle.LoadFromFile(FilePath(info));
 				Done(bundle, ab, ab != null ? ab.LoadAsset(info.name) : null);
 			}
 			return info.result;
