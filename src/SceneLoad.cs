@@ -84,7 +84,7 @@ public class SceneLoad
         Application.targetFrameRate = GameApp.mSaveFPS;
     }
     /// <summary>
-    /// Restarts cleanly: a load already in progress is stopped first. When the config cannot be
+    /// Restarts cleanly: a load already in progress is stopped and cleaned up first. When the config cannot be
     /// read nothing starts, but mScenePath and mNameId are still updated. "town" reads
     /// scenes/town/index.json.
     /// </summary>
@@ -96,6 +96,13 @@ public class SceneLoad
         {
             GameApp.mInstance.StopCoroutine(mCoroutine);
             mCoroutine = null;
+            // The stopped load never reaches the cleanup in LoadSafeWrap: its queued requests are
+            // released and the loading state it set is restored here.
+            mLoadInfo.Clear();
+            mLoadInfo = null;
+            AssetBundleWorker.EnableWork2(false);
+            mIsLoadScene = false;
+            Application.targetFrameRate = GameApp.mSaveFPS;
         }
 
         var sceneName = "scenes/" + nameId;

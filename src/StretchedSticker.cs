@@ -45,7 +45,7 @@ public class StretchedSticker : MonoBehaviour
 
 	void ScreenSizeChanged()
 	{
-		if (mStarted && runOnlyOnce)
+		if (mStarted)
 		{	
 			DoStretched();
 		}

@@ -91,6 +91,19 @@ public class SceneLoadTests : EngineTest
     }
 
     [Fact]
+    public void ALoadStartedDuringTheAssetStepDropsTheStoppedLoadsRequests()
+    {
+        SceneLoad.Preload("extra/bonus.prefab");
+        Start("yard");
+        do Host.Step(); while (SceneLoad.progress <= 0.03f);
+        SceneLoad.Load("hall", false);
+        float progress;
+        StepUntilLoaded(out progress);
+        Assert.Equal("hud", GameObject.Find("GUI").transform.GetChild(0).name);
+        Assert.Equal("rock", GameObject.Find("INDEPENDENT").transform.GetChild(0).GetChild(0).name);
+    }
+
+    [Fact]
     public void ASceneWithoutIndexStartsNothing()
     {
         Start("nowhere");

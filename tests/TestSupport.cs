@@ -18,10 +18,15 @@ sealed class ErrorLog : IDisposable
     public void Dispose() { Application.logMessageReceived -= OnLog; }
 }
 
-/// <summary>A test that runs the engine stand-in ends with its quit, so worker threads stop.</summary>
+/// <summary>A test that runs the engine stand-in ends with its quit, so worker threads stop, and the
+/// assets it destroyed are dropped from the loader's table.</summary>
 public abstract class EngineTest : IDisposable
 {
-    public virtual void Dispose() { Application.Quit(); }
+    public virtual void Dispose()
+    {
+        Application.Quit();
+        Waste.AssetBundleManager.ValidateAssetInfos();
+    }
 
     protected static void Steps(int count)
     {
