@@ -6,7 +6,7 @@ using UnityEngine;
 /// Tracks the root objects owned by one loaded scene so they can all be destroyed together. Adding
 /// the same object twice is ignored.
 /// </summary>
-public class Scene1
+public class SceneData
 {
     List<GameObject> mObjs = new List<GameObject>();
     public void Add(GameObject go)
@@ -16,7 +16,7 @@ public class Scene1
     }
 
     /// <summary>
-    /// The list is copied and cleared before destroying, so the Scene1 is empty afterwards even if
+    /// The list is copied and cleared before destroying, so the SceneData is empty afterwards even if
     /// a destroy fails. Entries already destroyed elsewhere compare equal to null and are skipped.
     /// </summary>
     public void EndScene()

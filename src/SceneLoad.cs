@@ -14,7 +14,7 @@ public class SceneLoad
     static float m_fLastProgress = 0f;
     static SceneLoadInfo mLoadInfo = null;
 
-    public static Scene1 mScene0 = null;
+    public static SceneData mScene = null;
     public static bool mIsLoadScene = false;
     public static bool forceSync = true;
     public static int tickLimit = 50;
@@ -201,12 +201,12 @@ public class SceneLoad
     #endregion
 
     /// <summary>
-    /// Throws if no scene is loaded, since mScene0 is dereferenced without a null check.
+    /// Throws if no scene is loaded, since mScene is dereferenced without a null check.
     /// </summary>
     public static IEnumerator UnloadRoutine()
     {
-        mScene0.EndScene();
-        mScene0 = null;
+        mScene.EndScene();
+        mScene = null;
         yield return waitForEndOfFrame;
     }
 
@@ -287,10 +287,10 @@ class SceneLoadInfo
         {
             M5UI2DParent.CallOnEvent("SCENE_UNLOAD", SceneDataTool.mNameId);
         }
-        if (SceneLoad.mScene0 != null)
+        if (SceneLoad.mScene != null)
         {
-            SceneLoad.mScene0.EndScene();
-            SceneLoad.mScene0 = null;
+            SceneLoad.mScene.EndScene();
+            SceneLoad.mScene = null;
         }
         yield return SceneLoad.waitForEndOfFrame;
     }
@@ -316,7 +316,7 @@ class SceneLoadInfo
 
         #region 前场景资源释放
         // mHasPreScene later makes LoadAssetCallback clear the pools and unload unused assets.
-        if (SceneLoad.mScene0 != null)
+        if (SceneLoad.mScene != null)
         {
             mHasPreScene = true;
             // 资源释放
@@ -331,8 +331,8 @@ class SceneLoadInfo
         }
         #endregion
 
-        var newScene = new Scene1();
-        SceneLoad.mScene0 = newScene;
+        var newScene = new SceneData();
+        SceneLoad.mScene = newScene;
 
         #region 场景资源预加载及实例
         StepStart(LoadConfigCallback(), "LoadConfigCallback", 0.03f);
@@ -545,7 +545,7 @@ class SceneLoadInfo
         {
             mGoSceneRoot = new GameObject("INDEPENDENT");
             mTransSceneRoot = mGoSceneRoot.transform;
-            SceneLoad.mScene0.Add(mGoSceneRoot);
+            SceneLoad.mScene.Add(mGoSceneRoot);
         }
         SetStepProgress(0.35f);
         yield return SceneLoad.waitForEndOfFrame;
@@ -555,7 +555,7 @@ class SceneLoadInfo
         {
             mGoGuiRoot = new GameObject("GUI");
             var transRoot = mGoGuiRoot.transform;
-            SceneLoad.mScene0.Add(mGoGuiRoot);
+            SceneLoad.mScene.Add(mGoGuiRoot);
             transRoot.parent = null;
             transRoot.localScale = Vector3.one;
             transRoot.localRotation = Quaternion.identity;
