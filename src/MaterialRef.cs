@@ -28,12 +28,12 @@ public class MaterialRef : ScriptableObject
         var len = this.mTextures.Length;
         for (int i = 0; i < len; i++)
         {
-        	var foo = this.mTextures[i];
-            var tex = Waste.AssetBundleManager.Load<Texture>(foo.mValue);
+        	var textureData = this.mTextures[i];
+            var tex = Waste.AssetBundleManager.Load<Texture>(textureData.mValue);
             if (tex)
-            	mat.SetTexture(foo.mKey, tex);
+            	mat.SetTexture(textureData.mKey, tex);
             else
-            	FWDebugUtil.LogError("MaterialRef texture {0} is bad : {1}", foo.mKey, name);
+            	FWDebugUtil.LogError("MaterialRef texture {0} is bad : {1}", textureData.mKey, name);
         }
         return mat;
     }

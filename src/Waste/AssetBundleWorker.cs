@@ -385,7 +385,7 @@ namespace Waste
                     // throws.
                     activeRequests.Remove(assetInfo);
                     var assetName = assetInfo.name;
-                    using(new Xpq3ReqFoo(assetName, "OnMain"))
+                    using(new Xpq3ReqTimer(assetName, "OnMain"))
                     {
                         req.OnMain();  // 立即处理消息的回调，产生结果
                         // Set only after OnMain returns; if OnMain throws, reqIsDone stays false
@@ -487,23 +487,23 @@ namespace Waste
 			}
 		}
 
-		public struct Xpq3ReqFoo : IDisposable
+		public struct Xpq3ReqTimer : IDisposable
         {
-            private string foo;
+            private string kind;
             private string reqName;
             private int tick;
-            public Xpq3ReqFoo(string name_, string kind_)
+            public Xpq3ReqTimer(string name_, string kind_)
             {
                 // Timing runs only when m_abnote_enable is on; otherwise the struct holds nothing
                 // and Dispose logs nothing.
                 if (!AssetBundleUri.m_abnote_enable)
                 {
-                    this.foo = null;
+                    this.kind = null;
                     this.reqName = null;
                     this.tick = 0;
                     return;
                 }
-                this.foo = kind_;
+                this.kind = kind_;
                 this.reqName = name_;
                 this.tick = Environment.TickCount;
             }
@@ -513,8 +513,8 @@ namespace Waste
                     return;
                 // The tick difference stays right across TickCount wraparound because int
                 // subtraction is unchecked by default.
-                var foo = Environment.TickCount - this.tick;
-                FWDebugUtil.LogNote("Big Package Request : {0}ms, {1}, {2}", foo, this.foo, this.reqName);
+                var elapsed = Environment.TickCount - this.tick;
+                FWDebugUtil.LogNote("Big Package Request : {0}ms, {1}, {2}", elapsed, this.kind, this.reqName);
             }
         }
     }
