@@ -23,9 +23,8 @@ public class GoogleGDPRMgr :MonoBehaviour
     /// </summary>
     void Start()
     {
-        AndroidJavaObject currentActivity = null;
         AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+        AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
         currentActivity.Call("CheckForConsent");
     }
 }

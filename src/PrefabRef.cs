@@ -48,13 +48,13 @@ public class PrefabRef : MonoBehaviour
 		switch ((ObjType)type)
 		{
 		case ObjType.Material:
-			((data as Renderer)).sharedMaterial = asset as Material;
+			(data as Renderer).sharedMaterial = asset as Material;
 			break;
 		case ObjType.MeshFilter:
-			((data as MeshFilter)).sharedMesh = asset as Mesh;
+			(data as MeshFilter).sharedMesh = asset as Mesh;
 			break;
 		case ObjType.Animator:
-			((data as Animator)).runtimeAnimatorController = asset as RuntimeAnimatorController;
+			(data as Animator).runtimeAnimatorController = asset as RuntimeAnimatorController;
 			break;
 		case ObjType.ParticleMesh:
         {
@@ -62,7 +62,7 @@ public class PrefabRef : MonoBehaviour
             // 否则EffectSys线程调用Mesh.GetNormals崩溃
 			var mesh = asset as Mesh;
 			if (mesh.isReadable)
-				((data as ParticleSystemRenderer)).mesh = mesh;
+				(data as ParticleSystemRenderer).mesh = mesh;
 			else
 				FWDebugUtil.LogError("mesh depends by {0} is not readable : {1}", data.name, assetUri);
             break;
@@ -71,41 +71,41 @@ public class PrefabRef : MonoBehaviour
         {
             // shape is a struct copy, but Unity's module structs write through to the particle
             // system, so setting mesh on the copy takes effect.
-            var shape = ((data as ParticleSystem)).shape;
+            var shape = (data as ParticleSystem).shape;
             shape.mesh = asset as Mesh;
              break;
         }
 		case ObjType.SkinnedMesh:
-			((data as SkinnedMeshRenderer)).sharedMesh = asset as Mesh;
+			(data as SkinnedMeshRenderer).sharedMesh = asset as Mesh;
 			break;
 		case ObjType.NGUITexture:
-			((data as UITexture)).mainTexture = asset as Texture;
+			(data as UITexture).mainTexture = asset as Texture;
 			break;
 		case ObjType.NGUIMaterial:
 			if (data is UITexture)
             {
-                UITexture texture = ((data as UITexture));
+                UITexture texture = data as UITexture;
 				texture.material = asset as Material;
             }
 			else
             {
-                NGUILazyTexture texture = ((data as NGUILazyTexture));
+                NGUILazyTexture texture = data as NGUILazyTexture;
 				texture.material = asset as Material;
             }
 			break;
 		case ObjType.AnimationAdd:
         {
-			var anim = ((data as Animation));
-			var clip = ((asset as AnimationClip));
+			var anim = data as Animation;
+			var clip = asset as AnimationClip;
 			anim.AddClip(clip, clip.name);
 			break;
         }
 		// Unlike AnimationAdd, this also makes the clip the default one.
 		case ObjType.Animation:
 		{
-			var anim = ((data as Animation));
-			var clip = ((asset as AnimationClip));
-            anim.clip = (asset as AnimationClip);
+			var anim = data as Animation;
+			var clip = asset as AnimationClip;
+            anim.clip = clip;
             anim.AddClip(clip, clip.name);
 			break;
 		}
@@ -138,7 +138,7 @@ public class PrefabRef : MonoBehaviour
 				FWDebugUtil.LogError("PrefabRef {0}: bad asset {1}", base.name, name);
 				continue;
 			}
-			LoadData(this.objData[i].obj, (int)this.objData[i].type, asset, name);
+			LoadData(this.objData[i].obj, this.objData[i].type, asset, name);
 		}
 
 		// 释放类管理内存

@@ -85,7 +85,7 @@ public static class SceneDataTool
             return false;
         }
         foreach (var entry0 in obj.AsObject) {
-            var entry = (SimpleJSON.JSONNode)(entry0.Value);
+            var entry = entry0.Value;
             // Each entry is expected to look like {"files":[...]}. Each file value is read as a
             // string.
             var uni_files = entry["files"];

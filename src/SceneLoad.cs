@@ -178,10 +178,7 @@ public class SceneLoad
     static UnityEngine.Object GetPreloadAsset(string file)
     {
         UnityEngine.Object obj = null;
-        if (mCachePreloadAssets == null || !mCachePreloadAssets.TryGetValue(file, out obj))
-        {
-        }
-        else
+        if (mCachePreloadAssets != null && mCachePreloadAssets.TryGetValue(file, out obj))
         {
             mCachePreloadAssets.Remove(file);
         }
@@ -195,8 +192,7 @@ public class SceneLoad
     }
     public static T GetPreloadAsset<T>(string file) where T : UnityEngine.Object
     {
-        var t = GetPreloadAsset(file) as T;
-        return t;
+        return GetPreloadAsset(file) as T;
     }
     #endregion
 
@@ -331,8 +327,7 @@ class SceneLoadInfo
         }
         #endregion
 
-        var newScene = new SceneData();
-        SceneLoad.mScene = newScene;
+        SceneLoad.mScene = new SceneData();
 
         #region 场景资源预加载及实例
         StepStart(LoadConfigCallback(), "LoadConfigCallback", 0.03f);
@@ -373,14 +368,12 @@ class SceneLoadInfo
     /// </summary>
     void SetAssetProgress(int loadedCount, int assetCount)
     {
-        int ret = loadedCount;
-        SetStepProgress((float)ret / (float)assetCount);
+        SetStepProgress((float)loadedCount / assetCount);
     }
 
     static T GetAsset<T>(string name) where T:UnityEngine.Object
     {
-        var t = mCacheDict.TryGetValue(name);
-        return t as T;
+        return mCacheDict.TryGetValue(name) as T;
     }
 
     static GameObject GetInst(string name, bool copyName)

@@ -469,7 +469,7 @@ namespace Waste
                 // Zeroing after release makes a second Free do nothing.
                 if (this.rawPtr != IntPtr.Zero)
                 {
-                    PkgFunctions.destroyBuffer((rawPtr));
+                    PkgFunctions.destroyBuffer(rawPtr);
                     this.rawPtr = IntPtr.Zero;
                     this.size = 0;
                 }
