@@ -304,7 +304,7 @@ class SceneLoadInfo
             {
                 blackFinish = true;
             });
-            yield return new WaitForSeconds(0.5f);
+            yield return SceneLoad.wait500ms;
         }
         yield return SceneLoad.waitForEndOfFrame;
         // 等待前场景资源释放的操作
