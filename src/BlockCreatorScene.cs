@@ -91,7 +91,7 @@ public class BlockCreatorScene : MonoBehaviour
         BlockGlobal.LoadPackage(BlockGlobal.packageName);
         mLevel = BlockGlobal.mPackage.levels[index-1];
 
-        //loat level in draw control
+        //load level in draw control
         mDrawCtrl.LoadLevelDraw(mLevel);
     }
 
@@ -126,7 +126,7 @@ public class BlockCreatorScene : MonoBehaviour
         BlockGlobal.LoadPackage(BlockGlobal.packageName);
         mLevel = BlockGlobal.mPackage.levels[index-1];
 
-        //loat level in draw control
+        //load level in draw control
         mDrawCtrl.LoadLevelDraw(mLevel);
     }
     #endregion

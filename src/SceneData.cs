@@ -84,8 +84,8 @@ public static class SceneDataTool
         {
             return false;
         }
-        foreach (var entry0 in obj.AsObject) {
-            var entry = entry0.Value;
+        foreach (var pair in obj.AsObject) {
+            var entry = pair.Value;
             // Each entry is expected to look like {"files":[...]}. Each file value is read as a
             // string.
             var uni_files = entry["files"];
@@ -94,9 +94,9 @@ public static class SceneDataTool
             for (int j = 0; j < size; j++)
                 files_out[j] = uni_files[j].Value;
 
-            if (string.Compare(entry0.Key, "GUI") == 0) {
+            if (string.Compare(pair.Key, "GUI") == 0) {
                 mInfo.GUI = files_out;
-            }else if (string.Compare(entry0.Key, "independent") == 0) {
+            }else if (string.Compare(pair.Key, "independent") == 0) {
                 mInfo.independent = files_out;
             }
         }

@@ -487,8 +487,8 @@ class SceneLoadInfo
 
             // Results are consumed strictly in request order, so one slow head request holds back
             // later ones that are already done.
-            var req2 = mRequestQueue.Peek();
-            if (!req2.isDone)
+            var headReq = mRequestQueue.Peek();
+            if (!headReq.isDone)
             {
                 SetAssetProgress(loadIndex, assetCount);
                 yield return SceneLoad.waitForEndOfFrame;
@@ -500,8 +500,8 @@ class SceneLoadInfo
                 // A failed asset is logged and the load goes on without it.
                 mRequestQueue.Dequeue();
                 var name = assetNames[loadIndex];
-                var asset = req2.asset;
-                req2.Release();
+                var asset = headReq.asset;
+                headReq.Release();
                 if (asset == null)
                 {
                     FWDebugUtil.LogError("SceneLoad {0} : failed load async asset {1} ",
